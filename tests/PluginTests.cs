@@ -96,9 +96,10 @@ namespace include.Tests
         {
             string sheet = Sheet(Path.Combine(dir, "lib.sm"),
                 Variable,
+                Region(),
                 Region(E("operand", "x"), E("function", "f", 1), E("operand", "x"), E("operand", "1"),
                     E("operator", "+", 2), E("operator", ":", 2)),
-                Region(E("operand", "s"), E("operand", "hi", style: "string"), E("operator", ":", 2)),
+                Region(E("operand", "s"), E("operand", "a.b", style: "string"), E("operator", ":", 2)),
                 Region(E("operand", "L"), E("operand", "3"), E("operand", "m", style: "unit"),
                     E("operator", "*", 2), E("operator", ":", 2)),
                 "<region><area />" + Region(E("operand", "b"), E("operand", "2.5"), E("operator", ":", 2)) + "</region>",
@@ -107,12 +108,12 @@ namespace include.Tests
 
             Store store = new Store();
             Assert.Equal("5", Include(Quote(sheet), store));
-            Assert.Equal(new[] { "a()=5", "f(x)=x 1 +", "s()=\"hi\"", "L()=3 'm *", "b()=2.5" }, store.Definitions.Select(Show));
+            Assert.Equal(new[] { "a()=5", "f(x)=x 1 +", "s()=\"a.b\"", "L()=3 'm *", "b()=2.5" }, store.Definitions.Select(Show));
 
             GlobalParams.DecimalSymbol = ",";
             store = new Store();
             Include(Quote(sheet), store);
-            Assert.Equal("b()=2,5", Show(store.Definitions[4]));
+            Assert.Equal(new[] { "s()=\"a.b\"", "b()=2,5" }, new[] { Show(store.Definitions[2]), Show(store.Definitions[4]) });
         }
 
         [Fact]

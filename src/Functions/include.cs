@@ -61,7 +61,7 @@ namespace include.Functions
         /// <summary>
         /// Rebuilds one math region from its postfix input nodes. If the region ends in an
         /// assignment, it adds one variable or function definition to context. Returns 1 or 0; null
-        /// items give 0.
+        /// items, or items with no recognized node, give 0.
         /// </summary>
         public int AddDefinitions(XmlNodeList items, ref Store context)
         {
@@ -95,6 +95,7 @@ namespace include.Functions
                 }
                 else if (style.Equals("bracket")) Terms.Add(new Term(n.InnerText, TermType.Bracket, 0));
             }
+            if (Terms.Count == 0) return counter;
 
             // Only regions whose last term is the ":" operator are definitions. Everything else is
             // ignored.
@@ -107,14 +108,14 @@ namespace include.Functions
                 int childs = 1;
                 List<Term> body = new List<Term>();
                 // The file stores numbers with the standard decimal symbol. They are converted
-                // only when the current setting differs.
+                // only when the current setting differs; string literals keep their text.
                 bool change = !GlobalParams.DecimalSymbol.Equals(GlobalParams.DecimalSymbolStandard);
                 // Index stays above 0 so at least one term remains for the left side. For example,
                 // terms a, 5, : give body 5 and left term a.
                 while (index > 0)
                 {
                     eq = Terms[index];
-                    if(change) eq.Text = eq.Text.Replace(GlobalParams.DecimalSymbolStandard, GlobalParams.DecimalSymbol);
+                    if(change && !eq.Text.StartsWith(@"""")) eq.Text = eq.Text.Replace(GlobalParams.DecimalSymbolStandard, GlobalParams.DecimalSymbol);
                     // Inserting at the front keeps the original postfix order while walking
                     // backward.
                     body.Insert(0, eq);
