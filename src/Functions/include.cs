@@ -72,8 +72,8 @@ namespace include.Functions
             List<Term> Terms = new List<Term>();
             foreach (XmlNode n in items)
             {
-                string style = n.Attributes["type"].Value;
-                if (style.Equals("operand"))
+                string type = n.Attributes["type"].Value;
+                if (type.Equals("operand"))
                 {
                     string text = n.InnerText;
                     try
@@ -86,14 +86,14 @@ namespace include.Functions
                     catch { }
                     Terms.Add(new Term(text, TermType.Numeric, 0));
                 }
-                else if (style.Equals("operator")) Terms.Add(new Term(n.InnerText, TermType.Symbol, int.Parse(n.Attributes["args"].Value)));
-                else if (style.Equals("function"))
+                else if (type.Equals("operator")) Terms.Add(new Term(n.InnerText, TermType.Symbol, int.Parse(n.Attributes["args"].Value)));
+                else if (type.Equals("function"))
                 {
                     Term term = new Term(n.InnerText, TermType.Local, int.Parse(n.Attributes["args"].Value));
                     TermInfo.ChangeTermNamingType(term, GlobalParams.namingWorld, GlobalParams.NamingType);
                     Terms.Add(term);
                 }
-                else if (style.Equals("bracket")) Terms.Add(new Term(n.InnerText, TermType.Bracket, 0));
+                else if (type.Equals("bracket")) Terms.Add(new Term(n.InnerText, TermType.Bracket, 0));
             }
             if (Terms.Count == 0) return counter;
 
@@ -158,10 +158,10 @@ namespace include.Functions
             // The include function calculates the value of the argument, which must be a valid path to an *.sm file.
 
             Term[] Eq = Decision.Preprocessing(args[0], ref context);
-            TDouble tmp = (TDouble)Expression.Calculate(Eq, context).obj;
-            if (!tmp.isText) throw new Exception("String type parameter expected.");
+            TDouble argument = (TDouble)Expression.Calculate(Eq, context).obj;
+            if (!argument.isText) throw new Exception("String type parameter expected.");
             // All double quotes are removed, not only the surrounding ones.
-            string filename = tmp.Text.Replace(@"""", "");
+            string filename = argument.Text.Replace(@"""", "");
 
             // указанный файл будем искать в записимости от аргумента:
             // 1) если аргумент принимает обычный формат - поиск производится по полному пути в папке SMath Settings\extensions
@@ -236,7 +236,7 @@ namespace include.Functions
             return true;
         }
 
-        #region Specific swelling functions
+        #region Numeric evaluation
         public bool NumericEvaluation(Term value, TNumber[] args, ref TNumber result)
         {
             // функция арифметических вычислений отсутствует
