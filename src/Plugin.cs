@@ -34,8 +34,7 @@ namespace include
             get
             {
                 // CodeBase is a URI; LocalPath turns it into a file system path.
-                string Codebase = new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath;
-                return Path.GetDirectoryName(Codebase);
+                return Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
             }
         }
 
